@@ -30,7 +30,7 @@ namespace WiiSpeakTest
             try
             {
                 // Find and open the usb device.
-                MyUsbDevice = UsbDevice.AllLibUsbDevices[0].Device;
+                MyUsbDevice = UsbDevice.OpenUsbDevice(MyUsbFinder);
                 MyUsbDevice.Open();
                 
 
@@ -114,7 +114,7 @@ namespace WiiSpeakTest
 
                     Buffer.BlockCopy(encodedFirmwareFileWithProper, i, firmwareChunkTransfer, 0, sizeOfCurrentChunk);
                     ec = writer.Write(firmwareChunkTransfer, 0, sizeOfCurrentChunk, 5000, out dummy);
-                    if (ec != ErrorCode.None) Console.WriteLine();
+                    if (ec != ErrorCode.None) throw new Exception("Firmware upload failed: " + ec);
                 }
                 
 

@@ -3,9 +3,18 @@ namespace LibUsbDotNet.Main
 {
     public class UsbDeviceFinder
     {
-        // WiiSpeakTest only constructs it; the stand-in's one device is the Wii Speak, 057e:0308.
+        private readonly int mVid;
+        private readonly int mPid;
+
         public UsbDeviceFinder(int vid, int pid)
         {
+            mVid = vid;
+            mPid = pid;
+        }
+
+        public bool Check(UsbRegistry usbRegistry)
+        {
+            return usbRegistry.Vid == mVid && usbRegistry.Pid == mPid;
         }
     }
 
@@ -29,7 +38,8 @@ namespace LibUsbDotNet.Main
 
     public enum ErrorCode
     {
-        None
+        None,
+        IoTimedOut
     }
 
     public enum ReadEndpointID : byte

@@ -1,5 +1,5 @@
-// Stand-in for the LibUsbDotNet package's device classes (not served here); the one device it
-// lists is the Wii Speak stand-in of WiiSpeak.cs, since this machine has no USB.
+// Stand-in for the LibUsbDotNet package's device classes (not served here); since this machine has
+// no USB, it lists a root hub and then the Wii Speak, the stand-ins of WiiSpeak.cs.
 using LibUsbDotNet.Main;
 using System.Collections.Generic;
 
@@ -7,10 +7,28 @@ namespace LibUsbDotNet
 {
     public abstract class UsbDevice
     {
-        // A new Wii Speak on each enumeration.
+        // New devices on each enumeration.
         public static List<UsbRegistry> AllLibUsbDevices
         {
-            get { return new List<UsbRegistry> { new UsbRegistry(new WiiSpeak()) }; }
+            get
+            {
+                return new List<UsbRegistry>
+                {
+                    new UsbRegistry(0x1d6b, 0x0002, new RootHub()),
+                    new UsbRegistry(0x057e, 0x0308, new WiiSpeak())
+                };
+            }
+        }
+
+        // The first listed device that the finder matches, opened; null when there is none.
+        public static UsbDevice OpenUsbDevice(UsbDeviceFinder usbDeviceFinder)
+        {
+            foreach (UsbRegistry usbRegistry in AllLibUsbDevices)
+            {
+                if (usbDeviceFinder.Check(usbRegistry) && usbRegistry.Device.Open())
+                    return usbRegistry.Device;
+            }
+            return null;
         }
 
         // The stand-in device has no handle to open.
@@ -43,10 +61,16 @@ namespace LibUsbDotNet
 
     public class UsbRegistry
     {
-        public UsbRegistry(UsbDevice device)
+        public UsbRegistry(int vid, int pid, UsbDevice device)
         {
+            Vid = vid;
+            Pid = pid;
             Device = device;
         }
+
+        public int Vid { get; }
+
+        public int Pid { get; }
 
         public UsbDevice Device { get; }
     }

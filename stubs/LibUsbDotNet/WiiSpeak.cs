@@ -1,5 +1,5 @@
-// Stand-in for the Wii Speak (USB 057e:0308), a device this machine lacks: a plain device whose
-// replies are computed from what the program sends it.
+// Stand-ins for the Wii Speak (USB 057e:0308) and a root hub listed before it, devices this machine
+// lacks: plain devices whose replies are computed from what the program sends them.
 using LibUsbDotNet.Main;
 using System;
 
@@ -7,6 +7,9 @@ namespace LibUsbDotNet
 {
     internal class WiiSpeak : UsbDevice, IUsbDevice
     {
+        // The stand-in holds 64 KiB of firmware; a write past that times out.
+        private const int FirmwareCapacity = 0x10000;
+
         private byte mAlternateSetting;
         private int mFirmwareLength;
         private byte[] mCommand = Array.Empty<byte>();
@@ -63,10 +66,34 @@ namespace LibUsbDotNet
                     buffer[i] = mRamp++;
             }
             else if (endpointAddress == 0x02)
+            {
+                if (mFirmwareLength + count > FirmwareCapacity)
+                {
+                    transferLength = 0;
+                    return ErrorCode.IoTimedOut;
+                }
                 mFirmwareLength += count;
+            }
             // Endpoint 0x03 takes the speaker data as it comes.
             transferLength = count;
             return ErrorCode.None;
+        }
+    }
+
+    internal class RootHub : UsbDevice
+    {
+        // It takes none of the Wii Speak's requests.
+        public override bool ControlTransfer(ref UsbSetupPacket setupPacket, byte[] buffer, int bufferLength, out int lengthTransferred)
+        {
+            lengthTransferred = 0;
+            return false;
+        }
+
+        // It has none of the Wii Speak's endpoints, so nothing answers.
+        internal override ErrorCode Transfer(byte endpointAddress, byte[] buffer, int offset, int count, out int transferLength)
+        {
+            transferLength = 0;
+            return ErrorCode.IoTimedOut;
         }
     }
 }

@@ -59,15 +59,24 @@ namespace WiiSpeakTest.Tests
             Assert.Equal("Packet: " + BitConverter.ToString(ramp), packet);
         }
 
-        [Fact]
-        public void PrintsMissingFirmwareAndEnds()
+        [Theory]
+        [InlineData(null, "FileNotFoundException.*Firmware-WiiSpeak.bin")]
+        // Past the stand-in's 64 KiB, the last chunk times out.
+        [InlineData(0x10000 + 1, "Firmware upload failed: IoTimedOut")]
+        public void PrintsFirmwareErrorAndEnds(int? firmwareLength, string error)
         {
-            using Process process = Start(null);
-            string output = process.StandardOutput.ReadToEnd();
+            using Process process = Start(firmwareLength.HasValue ? new byte[firmwareLength.Value] : null);
+            string output = "";
+            string line;
+            // Up to the end, or to a packet, which must not come after a firmware error.
+            while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("Packet: "))
+                output += line + "\n";
+            bool ended = line == null && process.WaitForExit(10000);
+            if (!process.HasExited)
+                process.Kill();
 
-            Assert.True(process.WaitForExit(10000));
-            Assert.Contains("FileNotFoundException", output);
-            Assert.Contains("Firmware-WiiSpeak.bin", output);
+            Assert.True(ended);
+            Assert.Matches(error, output);
         }
     }
 }
