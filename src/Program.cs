@@ -101,18 +101,18 @@ namespace WiiSpeakTest
                 Console.WriteLine("Reply (expecting 00): " + BitConverter.ToString(status2));
 
 
-                byte[] encodedFirmwareFileWithProper = File.ReadAllBytes(@"Firmware-WiiSpeak.bin");
+                byte[] encodedFirmwareFile = File.ReadAllBytes(@"Firmware-WiiSpeak.bin");
 
                 int firmwareChunkTransferSize = 1024;
                 byte[] firmwareChunkTransfer = new byte[firmwareChunkTransferSize];
-                for (int i = 0; i < encodedFirmwareFileWithProper.Length; i += firmwareChunkTransferSize)
+                for (int i = 0; i < encodedFirmwareFile.Length; i += firmwareChunkTransferSize)
                 {                    
                     int sizeOfCurrentChunk = firmwareChunkTransferSize;
                     // If our current chunk is going to index out of bounds, set to the remainder of the buffer
-                    if (i + 1024 > encodedFirmwareFileWithProper.Length)
-                        sizeOfCurrentChunk = (encodedFirmwareFileWithProper.Length - i);
+                    if (i + 1024 > encodedFirmwareFile.Length)
+                        sizeOfCurrentChunk = (encodedFirmwareFile.Length - i);
 
-                    Buffer.BlockCopy(encodedFirmwareFileWithProper, i, firmwareChunkTransfer, 0, sizeOfCurrentChunk);
+                    Buffer.BlockCopy(encodedFirmwareFile, i, firmwareChunkTransfer, 0, sizeOfCurrentChunk);
                     ec = writer.Write(firmwareChunkTransfer, 0, sizeOfCurrentChunk, 5000, out dummy);
                     if (ec != ErrorCode.None) throw new Exception("Firmware upload failed: " + ec);
                 }
@@ -125,18 +125,18 @@ namespace WiiSpeakTest
                 MyUsbDevice.ControlTransfer(ref setupPacket08, status2, sizeof(byte), out dummy);
                 Console.WriteLine("Reply (expecting 01): " + BitConverter.ToString(status2));
 
-                byte[] sixeHundredTwelveBuffer = new byte[512];
+                byte[] isoOutBuffer = new byte[512];
                 DoRead();
                 DoRead();
 
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
 
                 DoRead();
                 DoRead();
 
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
 
 
 
@@ -147,11 +147,11 @@ namespace WiiSpeakTest
                 // Send command
                 MyUsbDevice.ControlTransfer(ref packet2, unknownYetDataPac2, unknownYetDataPac2.Length, out dummy);
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
 
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
 
 
                 byte[] data0114 = new byte[10];
@@ -162,23 +162,23 @@ namespace WiiSpeakTest
 
 
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
 
 
 
@@ -193,8 +193,8 @@ namespace WiiSpeakTest
 
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
 
                 DoRead();
 
@@ -202,13 +202,13 @@ namespace WiiSpeakTest
                 Console.WriteLine("Reply (expecting repeat): " + BitConverter.ToString(data0114));
 
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
 
                 byte[] unknownYetDataPac4 = new byte[10] { 0x9a, 0x00,    0x00, 0x01, 0x00, 0x00, 0x00, 0x00,    0x00, 0x02 };
@@ -216,8 +216,8 @@ namespace WiiSpeakTest
 
                 DoRead();
 
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
 
 
@@ -226,13 +226,13 @@ namespace WiiSpeakTest
 
 
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
-                DoWrite(sixeHundredTwelveBuffer);
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
 
@@ -241,9 +241,9 @@ namespace WiiSpeakTest
                 MyUsbDevice.ControlTransfer(ref packet2, unknownYetDataPac5, unknownYetDataPac5.Length, out dummy);
 
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
 
-                DoWrite(sixeHundredTwelveBuffer);
+                DoWrite(isoOutBuffer);
                 DoRead();
                 DoRead();
 
@@ -252,8 +252,8 @@ namespace WiiSpeakTest
 
                 while (true)
                 {
-                    DoWrite(sixeHundredTwelveBuffer);
-                    DoWrite(sixeHundredTwelveBuffer);
+                    DoWrite(isoOutBuffer);
+                    DoWrite(isoOutBuffer);
                     DoRead();
                     DoRead();
                 }
@@ -268,16 +268,16 @@ namespace WiiSpeakTest
 
         private static byte[] DoRead()
         {
-            byte[] readBuf3 = new byte[256];
+            byte[] readBuf = new byte[256];
             Console.WriteLine("Read");
             int bytesRead = 0;
-            ErrorCode ec = ISOreader.Read(readBuf3, 5000, out bytesRead);
+            ErrorCode ec = ISOreader.Read(readBuf, 5000, out bytesRead);
             if (ec != ErrorCode.None) Console.WriteLine();
 
             
-            Console.WriteLine("Packet: " + BitConverter.ToString(readBuf3));
+            Console.WriteLine("Packet: " + BitConverter.ToString(readBuf));
             Console.WriteLine();
-            return readBuf3;
+            return readBuf;
         }
 
 
