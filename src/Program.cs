@@ -109,7 +109,7 @@ namespace WiiSpeakTest
                 {                    
                     int sizeOfCurrentChunk = firmwareChunkTransferSize;
                     // If our current chunk is going to index out of bounds, set to the remainder of the buffer
-                    if (i + 1024 > encodedFirmwareFile.Length)
+                    if (i + firmwareChunkTransferSize > encodedFirmwareFile.Length)
                         sizeOfCurrentChunk = (encodedFirmwareFile.Length - i);
 
                     Buffer.BlockCopy(encodedFirmwareFile, i, firmwareChunkTransfer, 0, sizeOfCurrentChunk);
@@ -125,7 +125,7 @@ namespace WiiSpeakTest
                 MyUsbDevice.ControlTransfer(ref setupPacket08, status2, sizeof(byte), out dummy);
                 Console.WriteLine("Reply (expecting 01): " + BitConverter.ToString(status2));
 
-                byte[] isoOutBuffer = new byte[512];
+                byte[] isoOutBuffer = new byte[TRANFER_SIZE_WRITE];
                 DoRead();
                 DoRead();
 
@@ -268,7 +268,7 @@ namespace WiiSpeakTest
 
         private static byte[] DoRead()
         {
-            byte[] readBuf = new byte[256];
+            byte[] readBuf = new byte[TRANFER_SIZE_READ];
             Console.WriteLine("Read");
             int bytesRead = 0;
             ErrorCode ec = ISOreader.Read(readBuf, 5000, out bytesRead);
