@@ -65,7 +65,6 @@ namespace WiiSpeakTest
                 UsbTransferQueue queue = new UsbTransferQueue(ISOwriter, TRANFER_MAX_OUTSTANDING_IO, TRANFER_SIZE_WRITE, 5000, 64);
                 transferQueueRead = new UsbTransferQueue(ISOreader, TRANFER_MAX_OUTSTANDING_IO, TRANFER_SIZE_READ, 5000, 32);
 
-                byte[] resp = new byte[32];
                 byte[] respOne = new byte[1];
 
                 // Setup Command Request 01 0B 0001 0000 0000
@@ -260,7 +259,7 @@ namespace WiiSpeakTest
             }
             catch (Exception ex)
             {
-                Console.WriteLine((ex.ToString()));
+                Console.WriteLine(ex.ToString());
             }
             Console.ReadLine();
         }
